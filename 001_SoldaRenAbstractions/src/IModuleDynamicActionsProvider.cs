@@ -1,0 +1,9 @@
+namespace SoldaRen.Abstractions;
+
+/// <summary>
+/// Optional interface for modules whose actions change at runtime, returned on each call.
+/// </summary>
+public interface IModuleDynamicActionsProvider
+{
+    IReadOnlyList<ModuleActionDefinition> GetCurrentActions();
+}
