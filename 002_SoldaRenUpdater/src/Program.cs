@@ -3,6 +3,7 @@ using System.IO.Compression;
 using System.Security.Principal;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Text.RegularExpressions;
 
 namespace SoldaRen.Updater;
 
@@ -94,9 +95,15 @@ internal static class Program
             Directory.CreateDirectory(extraction);
             // Extraction goes to a fresh GUID-named temp folder so files left by an earlier run
             // never mix with this package.
-            ZipFile.ExtractToDirectory(plan.ApplicationPackagePath, extraction, overwriteFiles: true);
-            CopyDirectory(extraction, plan.TargetDirectory);
-            TryDeleteDirectory(extraction);
+            try
+            {
+                ZipFile.ExtractToDirectory(plan.ApplicationPackagePath, extraction, overwriteFiles: true);
+                CopyDirectory(extraction, plan.TargetDirectory);
+            }
+            finally
+            {
+                TryDeleteDirectory(extraction);
+            }
         }
 
         foreach (UpdaterModulePackage package in plan.ModulePackages)
@@ -171,9 +178,9 @@ internal static class Program
 
         foreach (string directory in Directory.EnumerateDirectories(installedRoot))
         {
-            // Matching is by substring, so an id of "ui" also clears any installed folder whose
-            // name merely contains "ui", such as "guide-1.0".
-            if (Path.GetFileName(directory).Contains(moduleId, StringComparison.OrdinalIgnoreCase))
+            // An installed folder is named "<id>" or "<id>-<version>", so an id of "ui" clears
+            // "ui-1.0" but neither "guide-1.0" nor "ui-tools-1.0".
+            if (Regex.IsMatch(Path.GetFileName(directory), $@"^{Regex.Escape(moduleId)}(-\d.*)?$", RegexOptions.IgnoreCase))
             {
                 TryDeleteDirectory(directory);
             }

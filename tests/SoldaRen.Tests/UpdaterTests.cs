@@ -45,6 +45,8 @@ public sealed class UpdaterTests : IDisposable
         Write("mymod-1.1.zip", "module");
         Write("app/mods/_installed/mymod-1.0/m.dll", "old module");
         Write("app/mods/_installed/other-2.0/o.dll", "other module");
+        Write("app/mods/_installed/notmymod-2.0/n.dll", "other module");
+        Write("app/mods/_installed/mymod-tools-1.0/t.dll", "other module");
         string restart = Write("app/start.sh", "#!/bin/sh\ntouch restarted\n");
         File.SetUnixFileMode(restart, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         string plan = WritePlan("""
@@ -73,6 +75,8 @@ public sealed class UpdaterTests : IDisposable
         Assert.False(File.Exists(Path.Combine(app, "mods", "gone.zip")));
         Assert.False(Directory.Exists(Path.Combine(app, "mods", "_installed", "mymod-1.0")));
         Assert.True(Directory.Exists(Path.Combine(app, "mods", "_installed", "other-2.0")));
+        Assert.True(Directory.Exists(Path.Combine(app, "mods", "_installed", "notmymod-2.0")));
+        Assert.True(Directory.Exists(Path.Combine(app, "mods", "_installed", "mymod-tools-1.0")));
 
         string marker = Path.Combine(app, "restarted");
         for (int i = 0; i < 50 && !File.Exists(marker); i++)
@@ -99,5 +103,19 @@ public sealed class UpdaterTests : IDisposable
     {
         Assert.Equal(1, RunUpdater("--plan", WritePlan(content)));
         Assert.Contains(exception, File.ReadAllText(Path.Combine(_root, "updater-error.log")));
+    }
+
+    [Fact]
+    public void FailedUnpackExitsWith1AndLeavesNoExtractionFolder()
+    {
+        string extractions = Path.Combine(Path.GetTempPath(), "SoldaRenUpdate");
+        Directory.CreateDirectory(extractions);
+        int before = Directory.GetDirectories(extractions).Length;
+        Write("app.zip", "not a zip");
+        string plan = WritePlan("""{ "targetDirectory": "ROOT/app", "applicationPackagePath": "ROOT/app.zip" }""");
+
+        Assert.Equal(1, RunUpdater("--plan", plan));
+        Assert.Contains("InvalidDataException", File.ReadAllText(Path.Combine(_root, "updater-error.log")));
+        Assert.Equal(before, Directory.GetDirectories(extractions).Length);
     }
 }
